@@ -551,6 +551,8 @@ namespace MultiWindowBrowser
                 _state.LayoutScreens = _isMaximized ? _preMaximizeLayout : _currentLayoutScreens;
                 _state.Language = ((App)System.Windows.Application.Current).CurrentLanguage;
                 _state.Theme = ((App)System.Windows.Application.Current).CurrentTheme;
+                // ProfileWindow が保存した削除待ちフォルダを上書きしない
+                _state.PendingDeletionFolders = AppStateManager.LoadState().PendingDeletionFolders;
 
                 // 各ビューのURLと名前を保存
                 _state.ViewUrls.Clear();
