@@ -22,7 +22,7 @@ namespace MultiWindowBrowser
                 VersionTextBlock.Text = "1.6.5"; 
             }
 
-            WebView2VersionTextBlock.Text = "1.0.3912.50";
+            WebView2VersionTextBlock.Text = "1.0.4129.50";
 
             try
             {
