@@ -90,20 +90,12 @@ namespace MultiWindowBrowser
             CurrentTheme = themeName;
         }
 
-        // Source が prefix で始まる辞書を新しい辞書に置き換える
+        // Source が prefix で始まる辞書（App.xaml で宣言）を新しい辞書に置き換える
         private void ReplaceDictionary(string prefix, string source)
         {
             var dictionaries = Resources.MergedDictionaries;
-            var newDictionary = new ResourceDictionary { Source = new Uri(source, UriKind.Relative) };
-            var old = dictionaries.FirstOrDefault(d => d.Source != null && d.Source.OriginalString.StartsWith(prefix));
-            if (old != null)
-            {
-                dictionaries[dictionaries.IndexOf(old)] = newDictionary;
-            }
-            else
-            {
-                dictionaries.Add(newDictionary);
-            }
+            int index = dictionaries.IndexOf(dictionaries.First(d => d.Source != null && d.Source.OriginalString.StartsWith(prefix)));
+            dictionaries[index] = new ResourceDictionary { Source = new Uri(source, UriKind.Relative) };
         }
     }
 }
