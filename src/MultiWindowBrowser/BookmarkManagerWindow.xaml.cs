@@ -41,6 +41,7 @@ namespace MultiWindowBrowser
             UpButton.IsEnabled = isSelected;
             DownButton.IsEnabled = isSelected;
             DeleteButton.IsEnabled = isSelected;
+            MoveToFolderButton.IsEnabled = isSelected;
             AddFolderButton.IsEnabled = true; // フォルダ追加は常に可能
 
             if (!isSelected)
@@ -174,6 +175,28 @@ namespace MultiWindowBrowser
             else
             {
                 targetCollection.Add(newFolder);
+            }
+        }
+
+        // 選択中のアイテムを移動するフォルダをボタンの下にメニューで表示
+        private void MoveToFolderButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_selectedBookmark == null) return;
+            var menu = new ContextMenu { PlacementTarget = MoveToFolderButton, Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom };
+            AddFolderMenuItems(menu, Bookmarks, "", _selectedBookmark);
+            if (menu.Items.Count > 0) menu.IsOpen = true;
+        }
+
+        // フォルダをツリー順にパス（親/子）で追加。移動元自身とその中のフォルダは除く
+        private void AddFolderMenuItems(ContextMenu menu, ObservableCollection<Bookmark> collection, string parentPath, Bookmark source)
+        {
+            foreach (var folder in collection.Where(b => b.IsFolder && b != source && !IsDescendant(source, b)))
+            {
+                string path = parentPath + folder.Title;
+                var item = new MenuItem { Header = path };
+                item.Click += (s, args) => MoveBookmark(source, folder);
+                menu.Items.Add(item);
+                AddFolderMenuItems(menu, folder.Children, path + "/", source);
             }
         }
 
