@@ -187,10 +187,10 @@ namespace MultiWindowBrowser
             if (menu.Items.Count > 0) menu.IsOpen = true;
         }
 
-        // フォルダをツリー順にパス（親/子）で追加。移動元自身とその中のフォルダは除く
+        // フォルダをツリー順にパス（親/子）で追加。移動元自身は辿らないので、その中のフォルダも除かれる
         private void AddFolderMenuItems(ContextMenu menu, ObservableCollection<Bookmark> collection, string parentPath, Bookmark source)
         {
-            foreach (var folder in collection.Where(b => b.IsFolder && b != source && !IsDescendant(source, b)))
+            foreach (var folder in collection.Where(b => b.IsFolder && b != source))
             {
                 string path = parentPath + folder.Title;
                 var item = new MenuItem { Header = path };
