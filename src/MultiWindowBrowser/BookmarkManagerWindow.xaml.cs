@@ -429,7 +429,9 @@ namespace MultiWindowBrowser
             {
                 if (string.IsNullOrWhiteSpace(line)) continue;
                 
-                var parts = line.Split(',');
+                // 引用符で囲まれたフィールド（カンマや "" を含む）も1項目として読む
+                using var parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(new StringReader(line)) { Delimiters = new[] { "," }, HasFieldsEnclosedInQuotes = true };
+                var parts = parser.ReadFields() ?? Array.Empty<string>();
                 if (parts.Length < 3) continue; // フォルダパス, タイトル, URL の3要素が必要
 
                 string folderPath = parts[0].Trim();
