@@ -77,6 +77,13 @@ namespace MultiWindowBrowser
                         p.ConfiguredUrl = BlankPageUrl; 
                         changed = true;
                     }
+
+                    // データフォルダ名が未保存のプロファイルは、プロファイル名から求めたフォルダを使う
+                    if (string.IsNullOrEmpty(p.DataFolderName))
+                    {
+                        p.DataFolderName = GetSafeDataFolderName(p.Name);
+                        changed = true;
+                    }
                 }
                 
                 if (changed)

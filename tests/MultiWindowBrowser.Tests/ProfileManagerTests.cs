@@ -43,6 +43,14 @@ namespace MultiWindowBrowser.Tests
         }
 
         [Fact]
+        public void LoadProfiles_ProfileWithoutDataFolderName_GetsTheFolderNamedAfterIt()
+        {
+            ProfileManager.SaveProfiles(new List<Profile> { new Profile { Name = "Work", Url = "https://example.com/" } });
+
+            Assert.Equal("Work_Data", ProfileManager.LoadProfiles()[0].DataFolderName);
+        }
+
+        [Fact]
         public void LoadProfiles_UnreadableFile_GivesEmptyList()
         {
             File.WriteAllText(Path.Combine(_dataPath, "profiles.json"), "{ not json");
