@@ -299,6 +299,7 @@ namespace MultiWindowBrowser
         private void View_LayoutChangeRequested(object sender, int screens)
         {
             _currentLayoutScreens = screens;
+            _preMaximizeLayout = screens;
             ApplyLayout(screens);
             
             // プライマリビューのラジオボタンを同期
