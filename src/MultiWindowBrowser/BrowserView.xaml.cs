@@ -379,7 +379,8 @@ namespace MultiWindowBrowser
                         DataFolderName = newFolder,
                         ConfiguredUrl = this.ConfiguredUrl,
                         HideMenuBarInFullScreen = this.HideMenuBarInFullScreen,
-                        IsForceVideoMaximizeEnabled = this.IsForceVideoMaximizeEnabled
+                        IsForceVideoMaximizeEnabled = this.IsForceVideoMaximizeEnabled,
+                        IsUrlBarVisible = this.IsUrlBarVisible
                     });
                     ProfileManager.SaveProfiles(profiles);
                     string msg = System.Windows.Application.Current.TryFindResource("Msg_ProfileSaved") as string ?? "Profile saved.";
@@ -396,6 +397,7 @@ namespace MultiWindowBrowser
                     this.HideMenuBarInFullScreen = profileWindow.SelectedProfile.HideMenuBarInFullScreen;
                     UpdateTopBarVisibility();
                     this.IsForceVideoMaximizeEnabled = profileWindow.SelectedProfile.IsForceVideoMaximizeEnabled;
+                    this.IsUrlBarVisible = profileWindow.SelectedProfile.IsUrlBarVisible;
                     this.UpdateViewName(profileWindow.SelectedProfile.ViewName);
                     string targetFolder = string.IsNullOrEmpty(profileWindow.SelectedProfile.DataFolderName)
                         ? ProfileManager.GetSafeDataFolderName(profileWindow.SelectedProfile.Name)

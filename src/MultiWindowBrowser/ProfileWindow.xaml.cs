@@ -345,7 +345,8 @@ namespace MultiWindowBrowser
                         DataFolderName = safeNewDataFolderName,
                         ConfiguredUrl = profile.ConfiguredUrl,
                         HideMenuBarInFullScreen = profile.HideMenuBarInFullScreen,
-                        IsForceVideoMaximizeEnabled = profile.IsForceVideoMaximizeEnabled
+                        IsForceVideoMaximizeEnabled = profile.IsForceVideoMaximizeEnabled,
+                        IsUrlBarVisible = profile.IsUrlBarVisible
                     };
 
                     // フォルダコピー (再帰)
