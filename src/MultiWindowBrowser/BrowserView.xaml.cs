@@ -103,6 +103,7 @@ namespace MultiWindowBrowser
             string dataFolder = System.IO.Path.Combine(App.AppDataPath, this.UserDataFolder);
             var environment = await CoreWebView2Environment.CreateAsync(null, dataFolder);
             await WebView.EnsureCoreWebView2Async(environment);
+            UpdateMuteButton();
             var state = AppStateManager.LoadState();
             if (!string.IsNullOrEmpty(state.Theme))
             {
