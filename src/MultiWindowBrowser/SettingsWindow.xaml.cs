@@ -21,7 +21,7 @@ namespace MultiWindowBrowser
 
             UrlTextBox.Text = currentUrl;
             ViewNameTextBox.Text = currentViewName;
-            ShowNameInFullScreenCheckBox.IsChecked = isHideMenuBarInFullScreen;
+            HideMenuBarInFullScreenCheckBox.IsChecked = isHideMenuBarInFullScreen;
             ForceVideoMaximizeCheckBox.IsChecked = isForceVideoMaximize;
             IsUrlBarVisibleCheckBox.IsChecked = isUrlBarVisible;
         }
@@ -36,7 +36,7 @@ namespace MultiWindowBrowser
             }
 
             ViewName = ViewNameTextBox.Text;
-            IsHideMenuBarInFullScreen = ShowNameInFullScreenCheckBox.IsChecked ?? false;
+            IsHideMenuBarInFullScreen = HideMenuBarInFullScreenCheckBox.IsChecked ?? false;
             IsForceVideoMaximize = ForceVideoMaximizeCheckBox.IsChecked ?? false;
             IsUrlBarVisible = IsUrlBarVisibleCheckBox.IsChecked ?? true;
 
