@@ -411,7 +411,6 @@ namespace MultiWindowBrowser
 
         private void SettingsButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var state = AppStateManager.LoadState();
             var settingsWindow = new SettingsWindow(
                                 this.ViewTitle,
                                 this.ConfiguredUrl,

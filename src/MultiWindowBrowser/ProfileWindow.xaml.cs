@@ -359,8 +359,6 @@ namespace MultiWindowBrowser
                     _profiles.Add(newProfile);
                     ProfileManager.SaveProfiles(_profiles);
                     LoadProfiles();
-
-                    LoadProfiles();
                     
                     string msg = Application.Current.TryFindResource("Msg_ProfileDuplicated") as string ?? "Profile duplicated.";
                     string title = Application.Current.TryFindResource("Title_Info") as string ?? "Completed";
