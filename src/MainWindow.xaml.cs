@@ -59,7 +59,7 @@ namespace MultiWindowBrowser
                 Height = state.WindowHeight;
                 WindowState = state.WindowState;
 
-                // V3: 6ビュー初期化
+                // 6ビュー初期化
                 for (int i = 1; i <= 6; i++)
                 {
                     var view = new BrowserView();
@@ -117,9 +117,6 @@ namespace MultiWindowBrowser
                     // ウィンドウ固有のホームURLを決定（設定済みURLを優先）
                     string lastUrl = "";
                     string homeUrl = !string.IsNullOrEmpty(profile.ConfiguredUrl) ? profile.ConfiguredUrl : profile.Url;
-                    
-                    bool hideMenu = profile.HideMenuBarInFullScreen;
-                    bool forceVideoMax = profile.IsForceVideoMaximizeEnabled;
 
                     // State により、Urlを ConfigureUrl に初期化する
                     if (state.ConfiguredUrls != null && state.ConfiguredUrls.Count >= index)
@@ -160,13 +157,13 @@ namespace MultiWindowBrowser
                         viewName = state.ViewNames[index - 1];
                     }
 
-                    bool currentHideMenu = hideMenu;
+                    bool currentHideMenu = profile.HideMenuBarInFullScreen;
                     if (state.HideMenuBarInFullScreen != null && state.HideMenuBarInFullScreen.Count >= index)
                     {
                         currentHideMenu = state.HideMenuBarInFullScreen[index - 1];
                     }
 
-                    bool currentForceVideoMax = forceVideoMax;
+                    bool currentForceVideoMax = profile.IsForceVideoMaximizeEnabled;
                     if (state.ForceVideoMaximize != null && state.ForceVideoMaximize.Count >= index)
                     {
                         currentForceVideoMax = state.ForceVideoMaximize[index - 1];
