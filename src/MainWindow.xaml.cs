@@ -256,10 +256,10 @@ namespace MultiWindowBrowser
             // If not found in bin, try project directory
             if (!System.IO.File.Exists(pdfPath))
             {
-                string parentProjectDir = System.IO.Path.GetFullPath(System.IO.Path.Combine(currentDir, @"..\..\..", targetFile));
-                if (System.IO.File.Exists(parentProjectDir))
+                string projectPdfPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(currentDir, @"..\..\..", targetFile));
+                if (System.IO.File.Exists(projectPdfPath))
                 {
-                    pdfPath = parentProjectDir;
+                    pdfPath = projectPdfPath;
                 }
             }
 
